@@ -1,0 +1,19 @@
+namespace PRL0HA216V2
+{
+	/// <summary>
+	/// A queued command. Executed becomes true once Timer1 has run it and set Result.
+	/// </summary>
+	internal class Statement
+	{
+		public ICommand Command { get; set; }
+
+		public bool Result { get; set; }
+
+		public bool Executed { get; set; }
+
+		public Statement(ICommand Command)
+		{
+			this.Command = Command;
+		}
+	}
+}
