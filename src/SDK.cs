@@ -178,10 +178,10 @@ namespace PRL0HA216V2
 		public bool ShowAlert(MessageIcon Icon, Direction Direction, string Text,
 			string ButtonText, Delay Delay)
 		{
-			// Message type 0 is the one-button alert and ShowConfirm sends type 1. RightToLeft is
-			// sent as 0 and any other direction as 1.
+			// Message type 0 is the one-button alert and ShowConfirm sends type 1. The direction is
+			// sent as its enum value, LTR 0 and RTL 1.
 			ShowMessage command = new ShowMessage((byte)0,
-				(byte)Icon, (byte)(Direction == Direction.RightToLeft ? 0 : 1), (byte)(Delay + 4),
+				(byte)Icon, (byte)Direction, (byte)(Delay + 4),
 				Text, ButtonText, "");
 			Statement item = new Statement(command);
 			Statements.Add(item);
@@ -193,7 +193,7 @@ namespace PRL0HA216V2
 		public bool ShowSession(Direction Direction, Delay Delay, Lock Lock, Delay LockDelay, 
 			ushort SessionCount, ushort Year, byte Month, byte Day, ushort CabinetNumber, string Text)
 		{
-			Command.ShowSession command = new Command.ShowSession((byte)(Direction == Direction.RightToLeft ? 0 : 1),
+			Command.ShowSession command = new Command.ShowSession((byte)Direction,
 				(byte)(Delay + 4), (byte)(Lock + 1), (byte)(LockDelay + 4), SessionCount, Year,
 				Month, Day, CabinetNumber, Text);
 			Statement item = new Statement(command);
@@ -209,7 +209,7 @@ namespace PRL0HA216V2
 			// kept.
 			MessageResult = Button.None;
 			ShowMessage command = new ShowMessage((byte)1,
-				(byte)Icon, (byte)(Direction == Direction.RightToLeft ? 0 : 1), (byte)(Delay + 4),
+				(byte)Icon, (byte)Direction, (byte)(Delay + 4),
 				Text, Button1Text, Button2Text);
 			Statement item = new Statement(command);
 			Statements.Add(item);
@@ -364,7 +364,7 @@ namespace PRL0HA216V2
 				byte second = ((GetStatus)item.Command).Second;
 				// A device date that cannot form a DateTime, such as month 0, falls back to the PC
 				// clock.
-				try { DateTime = new DateTime(year, month, day, hour, minute, second); }
+				try { DateTime = new DateTime(2000 + year, month, day, hour, minute, second); }
 				catch (Exception exc)
 				{
 					Console.WriteLine(exc.Message);

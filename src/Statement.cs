@@ -9,7 +9,9 @@ namespace PRL0HA216V2
 
 		public bool Result { get; set; }
 
-		public bool Executed { get; set; }
+		private volatile bool executed;
+
+		public bool Executed { get { return executed; } set { executed = value; } }
 
 		public Statement(ICommand Command)
 		{

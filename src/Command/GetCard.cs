@@ -2,7 +2,6 @@ using PRL0HA216V2.Packet;
 using PRL0HA216V2.RS232;
 using System;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
 
 namespace PRL0HA216V2.Command
 {

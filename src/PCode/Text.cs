@@ -20,6 +20,7 @@ namespace PRL0HA216V2.PCode
         {
             // Base values are bytes in this code page, not Unicode values, which is why پ is 129.
             // Lookups compare against the encoded bytes.
+            System.Text.Encoding.RegisterProvider( CodePagesEncodingProvider.Instance );
             Encoding Encoding = Encoding.GetEncoding( "windows-1256" );
 
             // The first entry's key is byte 13, so only a carriage-return byte maps to glyph 0.
