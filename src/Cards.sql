@@ -1,0 +1,1 @@
+CREATE TABLE Cards (Id TEXT);
