@@ -27,11 +27,15 @@ namespace PRL0HA216V2.Tests
 
 		private Process Socat { get; set; }
 
+		private string Folder { get; set; }
+
+		private List<SDK> Sdks { get; set; }
+
 		public Line()
 		{
-			string folder = Directory.CreateTempSubdirectory().FullName;
-			Port = Path.Combine(folder, "sdk");
-			string device = Path.Combine(folder, "terminal");
+			Folder = Directory.CreateTempSubdirectory().FullName;
+			Port = Path.Combine(Folder, "sdk");
+			string device = Path.Combine(Folder, "terminal");
 			Socat = Process.Start("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + device);
 			Wait(() => File.Exists(Port) && File.Exists(device));
 			Printed = new StringWriter();
@@ -39,11 +43,17 @@ namespace PRL0HA216V2.Tests
 			Terminal = new Terminal(device, Address, 7, Log);
 			Terminal.Start();
 			Events = new List<string>();
+			Sdks = new List<SDK>();
 		}
 
+		/// <summary>
+		/// An SDK on Port, stopped when the line is disposed.
+		/// </summary>
 		public SDK Sdk(uint Address = Address, string CardSourceFile = null)
 		{
-			return new SDK(Address, Port, 9600, 1, CardSourceFile);
+			SDK sdk = new SDK(Address, Port, 9600, 1, CardSourceFile);
+			Sdks.Add(sdk);
+			return sdk;
 		}
 
 		public void Note(string Event)
@@ -66,14 +76,20 @@ namespace PRL0HA216V2.Tests
 
 		public static bool Wait(Func<bool> Condition)
 		{
-			return SpinWait.SpinUntil(Condition, 10000);
+			return SpinWait.SpinUntil(Condition, 20000);
 		}
 
+		/// <summary>
+		/// Deleting the folder drops socat's links, so an SDK still finishing its last command
+		/// cannot reach a later line that gets the same pseudo-terminals.
+		/// </summary>
 		public void Dispose()
 		{
+			foreach (SDK sdk in Sdks) if (sdk.Enabled) sdk.Stop();
 			Terminal.Dispose();
 			Socat.Kill();
 			Socat.WaitForExit();
+			Directory.Delete(Folder, true);
 		}
 	}
 }

@@ -61,7 +61,6 @@ namespace PRL0HA216V2.Tests
 			Assert.True(line.Saw("opened Lock2"));
 			Assert.True(line.Saw("closed Lock2"));
 			lock (line.Events) Assert.Equal(new[] { "opened Lock2", "closed Lock2" }, line.Events.Where(e => e.EndsWith("Lock2")));
-			sdk.Stop();
 		}
 
 		[Fact]
@@ -72,7 +71,6 @@ namespace PRL0HA216V2.Tests
 			Assert.True(sdk.GetApplicationVersion(out version));
 			Assert.Equal(7, version);
 			Assert.True(line.Saw("GetVersion True "));
-			sdk.Stop();
 		}
 
 		[Fact]
@@ -92,7 +90,6 @@ namespace PRL0HA216V2.Tests
 
 			Assert.False(sdk.SetDateTime(26, 13, 1, 0, 0, 0));
 			Assert.True(line.Saw("SetDateTime False 8"));
-			sdk.Stop();
 		}
 
 		[Fact]
@@ -105,7 +102,6 @@ namespace PRL0HA216V2.Tests
 			Assert.True(Line.Wait(() => sdk.ScreenStatus == ScreenStatus.Busy));
 			Assert.False(sdk.ShowAlert(MessageIcon.Error, Direction.LTR, "again", "OK", Delay.ThreeSecond));
 			Assert.True(line.Saw("ShowMessage False 15"));
-			sdk.Stop();
 		}
 
 		[Fact]
@@ -119,7 +115,6 @@ namespace PRL0HA216V2.Tests
 			Assert.True(Line.Wait(() => { lock (pressed) return pressed.Count > 0; }));
 			Assert.Equal(Button.Button2, pressed[0]);
 			Assert.Equal(Button.Button2, sdk.MessageResult);
-			sdk.Stop();
 		}
 
 		[Fact]
@@ -134,7 +129,6 @@ namespace PRL0HA216V2.Tests
 			Assert.True(Line.Wait(() => { lock (selected) return selected.Count > 0; }));
 			Assert.Equal(Button.Button3, selected[0]);
 			Assert.Equal(Button.Button3, sdk.SelectionResult);
-			sdk.Stop();
 		}
 
 		[Fact]
@@ -145,7 +139,6 @@ namespace PRL0HA216V2.Tests
 				12, 2026, 12, 14, 5, "Hi"));
 			Assert.True(line.Showed("session 12, 2026-12-14, cabinet 5, text [41 74]"));
 			Assert.True(line.Saw("opened Lock3"));
-			sdk.Stop();
 		}
 
 		[Fact]
@@ -157,7 +150,6 @@ namespace PRL0HA216V2.Tests
 			Assert.Equal(SensorStatus.Detect, sdk.Sensor2Status);
 			line.Terminal.Sensor(2, false);
 			Assert.True(Line.Wait(() => sdk.Sensor2Status == SensorStatus.NotDetect));
-			sdk.Stop();
 		}
 
 		[Fact]
@@ -172,7 +164,6 @@ namespace PRL0HA216V2.Tests
 			line.Terminal.Card("0009999999");
 			Assert.True(line.Saw("GetCard True "));
 			lock (line.Events) Assert.DoesNotContain(line.Events, e => e.StartsWith("card "));
-			sdk.Stop();
 		}
 
 		[Fact]
@@ -185,7 +176,6 @@ namespace PRL0HA216V2.Tests
 			line.Terminal.Finger(template);
 			Assert.True(Line.Wait(() => received != null));
 			Assert.Equal(template, received);
-			sdk.Stop();
 		}
 
 		[Fact]
@@ -233,20 +223,19 @@ namespace PRL0HA216V2.Tests
 			Assert.True(Line.Wait(() => fault != null));
 			Assert.Equal(3, fault.ID);
 			Assert.True(line.Showed("frame for address 0x00000001 ignored"));
-			sdk.Stop();
 		}
 
 		[Fact]
 		public void APortThatDoesNotExistFaultsWithOne()
 		{
-			SDK sdk = new SDK(Line.Address, "/dev/no-such-port", 9600, 1, null);
+			SDK sdk = line.Sdk();
+			sdk.Port = "/dev/no-such-port";
 			Fault fault = null;
 			sdk.CommandExecuted += (s, e) => { if (e.Command is Command.OpenLock) fault = e.Command.Fault; };
 			sdk.Start();
 			Assert.False(sdk.OpenLock(Lock.Lock1, Delay.ThreeSecond));
 			Assert.True(Line.Wait(() => fault != null));
 			Assert.Equal(1, fault.ID);
-			sdk.Stop();
 		}
 	}
 }
