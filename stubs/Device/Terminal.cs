@@ -123,37 +123,32 @@ namespace PRL0HA216V2.Device
 			Log.WriteLine("sensor " + Number + (Detected ? " detects" : " detects nothing"));
 		}
 
-		/// <summary>
-		/// A press on a shown message box is kept for the next status reply and closes the box.
-		/// </summary>
 		public void Button(int Number)
 		{
-			lock (Sync)
-			{
-				if (Box != 0x08 || DateTime.Now >= ScreenUntil || Number < 1 || Number > Choices)
-				{
-					Log.WriteLine("no message box with button " + Number);
-					return;
-				}
-				MessageResult = (byte)Number;
-				ScreenUntil = DateTime.Now;
-			}
-			Log.WriteLine("button " + Number + " pressed");
+			Press(0x08, "message box with button ", Number, ref MessageResult);
 		}
 
 		public void Select(int Number)
 		{
+			Press(0x09, "selection box with item ", Number, ref SelectionResult);
+		}
+
+		/// <summary>
+		/// A press on a shown box is kept for the next status reply and closes the box.
+		/// </summary>
+		private void Press(byte Instruction, string What, int Number, ref byte Result)
+		{
 			lock (Sync)
 			{
-				if (Box != 0x09 || DateTime.Now >= ScreenUntil || Number < 1 || Number > Choices)
+				if (Box != Instruction || DateTime.Now >= ScreenUntil || Number < 1 || Number > Choices)
 				{
-					Log.WriteLine("no selection box with item " + Number);
+					Log.WriteLine("no " + What + Number);
 					return;
 				}
-				SelectionResult = (byte)Number;
+				Result = (byte)Number;
 				ScreenUntil = DateTime.Now;
 			}
-			Log.WriteLine("item " + Number + " selected");
+			Log.WriteLine(What + Number + " pressed");
 		}
 
 		/// <summary>
