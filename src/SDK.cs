@@ -151,7 +151,7 @@ namespace PRL0HA216V2
 		{
 			Command.OpenLock command = new Command.OpenLock((byte)(Lock + 1), (byte)(Delay + 4));
 			Statement item = new Statement(command);
-			Statements.Add(item);
+			lock (Statements) Statements.Add(item);
 			while (Enabled && !item.Executed) ;
 			return item.Result;
 		}
@@ -160,7 +160,7 @@ namespace PRL0HA216V2
 		{
 			GetVersion command = new GetVersion();
 			Statement item = new Statement(command);
-			Statements.Add(item);
+			lock (Statements) Statements.Add(item);
 			while (Enabled && !item.Executed) ;
 			Version = ((GetVersion)item.Command).Version;
 			return item.Result;
@@ -170,7 +170,7 @@ namespace PRL0HA216V2
 		{
 			Command.SetDateTime command = new Command.SetDateTime(Year, Month, Day, Hour, Minute, Second);
 			Statement item = new Statement(command);
-			Statements.Add(item);
+			lock (Statements) Statements.Add(item);
 			while (Enabled && !item.Executed) ;
 			return item.Result;
 		}
@@ -184,7 +184,7 @@ namespace PRL0HA216V2
 				(byte)Icon, (byte)Direction, (byte)(Delay + 4),
 				Text, ButtonText, "");
 			Statement item = new Statement(command);
-			Statements.Add(item);
+			lock (Statements) Statements.Add(item);
 			while (Enabled && !item.Executed) ;
 			MessageResult = Button.None;
 			return item.Result;
@@ -197,7 +197,7 @@ namespace PRL0HA216V2
 				(byte)(Delay + 4), (byte)(Lock + 1), (byte)(LockDelay + 4), SessionCount, Year,
 				Month, Day, CabinetNumber, Text);
 			Statement item = new Statement(command);
-			Statements.Add(item);
+			lock (Statements) Statements.Add(item);
 			while (Enabled && !item.Executed) ;
 			return item.Result;
 		}
@@ -212,7 +212,7 @@ namespace PRL0HA216V2
 				(byte)Icon, (byte)Direction, (byte)(Delay + 4),
 				Text, Button1Text, Button2Text);
 			Statement item = new Statement(command);
-			Statements.Add(item);
+			lock (Statements) Statements.Add(item);
 			while (Enabled && !item.Executed) ;
 			return item.Result;
 		}
@@ -222,7 +222,7 @@ namespace PRL0HA216V2
 			Command.ShowSelection command = new Command.ShowSelection((byte)Direction,
 				(byte)(Delay + 4), Items);
 			Statement item = new Statement(command);
-			Statements.Add(item);
+			lock (Statements) Statements.Add(item);
 			while (Enabled && !item.Executed) ;
 			// Cleared only after the command has run.
 			SelectionResult = Button.None;
@@ -291,7 +291,7 @@ namespace PRL0HA216V2
 				Statement item = Statements[0];
 				if (item == null)
 				{
-					Statements.Clear();
+					lock (Statements) Statements.Clear();
 				}
 				else
 				{
@@ -305,7 +305,7 @@ namespace PRL0HA216V2
 					time = (end - start).TotalMilliseconds;
 					if (CommandExecuted != null) CommandExecuted(this,
 						new CommandEventArgs(item.Command, item.Result, time));
-					Statements.Remove(item);
+					lock (Statements) Statements.Remove(item);
 					if (item.Executed && (item.Command.GetType() == typeof(ShowMessage) ||
 						item.Command.GetType() == typeof(Command.ShowSelection) ||
 						item.Command.GetType() == typeof(Command.ShowSession)))
@@ -341,7 +341,7 @@ namespace PRL0HA216V2
 				SetDateTime(y, m, d, h, i, s);
 			}
 			Statement item = new Statement(new GetStatus());
-			Statements.Add(item);
+			lock (Statements) Statements.Add(item);
 			// Gives up after 100 waits of 20 ms, about 2 s. The GetStatus entry stays queued and
 			// still runs later, but its result is not used.
 			int counter = 0;
@@ -503,7 +503,7 @@ namespace PRL0HA216V2
 				if (((GetStatus)item.Command).CardReceived)
 				{
 					Statement item2 = new Statement(new GetCard());
-					Statements.Add(item2);
+					lock (Statements) Statements.Add(item2);
 					while (!item2.Executed) ;
 					if (item2.Result)
 					{
@@ -520,7 +520,7 @@ namespace PRL0HA216V2
 				if (((GetStatus)item.Command).FingerPrintReceived)
 				{
 					Statement item2 = new Statement(new GetFinger());
-					Statements.Add(item2);
+					lock (Statements) Statements.Add(item2);
 					while (!item2.Executed) ;
 					if (item2.Result)
 					{
