@@ -499,12 +499,12 @@ namespace PRL0HA216V2
 					}
 				}
 				// The status flag triggers a GetCard command on the queue. This wait lasts until
-				// Timer1 runs it and does not end when Enabled turns false.
+				// Timer1 runs it or Enabled turns false.
 				if (((GetStatus)item.Command).CardReceived)
 				{
 					Statement item2 = new Statement(new GetCard());
 					lock (Statements) Statements.Add(item2);
-					while (!item2.Executed) ;
+					while (Enabled && !item2.Executed) ;
 					if (item2.Result)
 					{
 						string card = ((GetCard)item2.Command).Number;
@@ -521,7 +521,7 @@ namespace PRL0HA216V2
 				{
 					Statement item2 = new Statement(new GetFinger());
 					lock (Statements) Statements.Add(item2);
-					while (!item2.Executed) ;
+					while (Enabled && !item2.Executed) ;
 					if (item2.Result)
 					{
 						byte[] template = ((GetFinger)item2.Command).Template;

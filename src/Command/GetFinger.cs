@@ -135,8 +135,7 @@ namespace PRL0HA216V2.Command
                     Fault = new Fault(13, "The received package does not include data.");
                     return false;
                 }
-                // When these four marker bytes don't match, the code falls through and returns
-                // false with Fault left unchanged from the earlier checks.
+                // When these four marker bytes don't match, the values hold no template.
                 if (Data.Values[0] == 2 && Data.Values[1] == 64 && Data.Values[12] == 144 && Data.Values[13] == 1)
                 {
                     // Byte 19 holds the low 8 bits of the sum of the 400 template bytes at indexes
@@ -156,6 +155,7 @@ namespace PRL0HA216V2.Command
                     Fault = null;
                     return true;
                 }
+                Fault = new Fault(13, "The received package does not include data.");
             }
             catch (Exception ex)
             {

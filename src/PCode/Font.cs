@@ -24,7 +24,7 @@ namespace PRL0HA216V2.PCode
 
             int X = 1;
             int Y = 1;
-            Bitmap Bitmap = new Bitmap( Source );
+            using Bitmap Bitmap = new Bitmap( Source );
 
             for ( int i = 0; i < 16; i++ )
             {
@@ -32,7 +32,8 @@ namespace PRL0HA216V2.PCode
                 {
                     Rectangle Rectangle = new Rectangle( X, Y, Width, Heigth );
 
-                    Images.Add( Clean( Bitmap.Clone( Rectangle, Bitmap.PixelFormat ), Width, Heigth ) );
+                    using ( Bitmap Cell = Bitmap.Clone( Rectangle, Bitmap.PixelFormat ) )
+                        Images.Add( Clean( Cell, Width, Heigth ) );
 
                     X += Width + 1;
                 }

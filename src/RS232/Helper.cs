@@ -58,9 +58,7 @@ namespace PRL0HA216V2.RS232
                 Buffer = null;
 
 
-                // Elapsed time is compared modulo 10000 ms, so TimeOut is measured against that
-                // wrapped value.
-                while ( ( Stopwatch.Elapsed.TotalMilliseconds % 10000 ) < TimeOut )
+                while ( Stopwatch.Elapsed.TotalMilliseconds < TimeOut )
                 {
                     while ( SerialPort.BytesToRead > 0 )
                     {
@@ -118,7 +116,7 @@ namespace PRL0HA216V2.RS232
                 SerialPort.ReadTimeout = 10;
                 Buffer = null;
 
-                while ( ( Stopwatch.Elapsed.TotalMilliseconds % 10000 ) < TimeOut )
+                while ( Stopwatch.Elapsed.TotalMilliseconds < TimeOut )
                 {
                     while ( SerialPort.BytesToRead > 0 )
                     {

@@ -55,6 +55,9 @@ namespace PRL0HA216V2.Threading
 
 		public void Start()
 		{
+			// After a Stop the old thread may not have ended yet; wait for it, unless this is it.
+			Thread Old = Thread;
+			if (Stoped && Old != null && Old != Thread.CurrentThread) Old.Join();
 			if (Thread == null)
 			{
 				Thread = new Thread(new ThreadStart(Run));
@@ -85,10 +88,8 @@ namespace PRL0HA216V2.Threading
 			if (Started != null) Started(this, new EventArgs());
 			Stopwatch sw = new Stopwatch();
 			sw.Start();
-			// Delay and Interval must stay below 10000 ms. The wait tests elapsed time modulo
-			// 10000, so a larger value never ends the wait and only Stop does.
 			while (Delay > 0 && !Stoped &&
-				sw.Elapsed.TotalMilliseconds % 10000 < Delay)
+				sw.Elapsed.TotalMilliseconds < Delay)
 				Thread.Sleep(1);
 			sw.Stop();
 			long Step = 1;
@@ -106,7 +107,7 @@ namespace PRL0HA216V2.Threading
 					sw.Reset();
 					sw.Start();
 					while (Interval > 0 && !Stoped &&
-						sw.Elapsed.TotalMilliseconds % 10000 < Interval)
+						sw.Elapsed.TotalMilliseconds < Interval)
 						Thread.Sleep(1);
 					sw.Stop();
 					Step++;

@@ -4,6 +4,7 @@ namespace PRL0HA216V2.Tests
 	using System.Collections.Generic;
 	using System.IO.Ports;
 	using System.Linq;
+	using System.Threading.Tasks;
 	using PRL0HA216V2.Command;
 	using PRL0HA216V2.RS232;
 	using Xunit;
@@ -208,6 +209,12 @@ namespace PRL0HA216V2.Tests
 				// The version's data frame has 12 bytes.
 				Assert.False(Helper.Read(port, 500, 13, out reply));
 				Assert.Null(reply);
+				// Timeouts of ten seconds and more end too.
+				Task<bool> counted = Task.Run(() => Helper.Read(port, 10000, 1, out _));
+				Task<bool> collected = Task.Run(() => Helper.Read(port, 10000, out _));
+				Assert.True(Task.WaitAll(new Task[] { counted, collected }, 20000));
+				Assert.False(counted.Result);
+				Assert.True(collected.Result);
 			}
 		}
 

@@ -17,6 +17,26 @@ namespace PRL0HA216V2.Tests
 			timer.Start();
 			Assert.True(finished.Wait(5000));
 			Assert.Equal(3, ticks);
+			// A delay of ten seconds and more ends too.
+			Timer late = new Timer(10000, 10, 1L);
+			finished.Reset();
+			late.Finished += (s, e) => finished.Set();
+			late.Start();
+			Assert.True(finished.Wait(20000));
+		}
+
+		[Fact]
+		public void StartRightAfterStopTicksAgainFromOne()
+		{
+			Timer timer = new Timer(5);
+			int starts = 0;
+			timer.Tick += (s, e) => { if (e.Step == 1) Interlocked.Increment(ref starts); };
+			timer.Start();
+			Assert.True(SpinWait.SpinUntil(() => starts == 1, 5000));
+			timer.Stop();
+			timer.Start();
+			Assert.True(SpinWait.SpinUntil(() => starts == 2, 5000));
+			timer.Stop();
 		}
 
 		[Fact]
