@@ -135,8 +135,8 @@ namespace PRL0HA216V2
 		{
 			if (Timer1 != null)
 			{
-				Timer1.Stop();
-				Timer2.Stop();
+				Timer1?.Stop();
+				Timer2?.Stop();
 				Enabled = false;
 			}
 		}

@@ -47,6 +47,10 @@ namespace PRL0HA216V2.Tests
 			}
 			Assert.Equal(ScreenStatus.Free, sdk.ScreenStatus);
 			Assert.Equal(LockStatus.Close, sdk.Lock1Status);
+			Assert.True(sdk.ShowAlert(MessageIcon.Information, Direction.LTR, "1", "OK", Delay.ThreeSecond));
+			sdk.Stop();
+			// The poller has ended while the queue is still held for 1.5 s after the box.
+			System.Threading.Thread.Sleep(300);
 			sdk.Stop();
 			Assert.False(sdk.Enabled);
 			Assert.False(sdk.OpenLock(Lock.Lock1, Delay.ThreeSecond));
