@@ -4,7 +4,6 @@ namespace PRL0HA216V2.Tests
 	using System.Collections.Generic;
 	using System.IO.Ports;
 	using System.Linq;
-	using System.Threading.Tasks;
 	using PRL0HA216V2.Command;
 	using PRL0HA216V2.RS232;
 	using Xunit;
@@ -214,11 +213,14 @@ namespace PRL0HA216V2.Tests
 				Assert.False(Helper.Read(port, 500, 13, out reply));
 				Assert.Null(reply);
 				// Timeouts of ten seconds and more end too.
-				Task<bool> counted = Task.Run(() => Helper.Read(port, 10000, 1, out _));
-				Task<bool> collected = Task.Run(() => Helper.Read(port, 10000, out _));
-				Assert.True(Task.WaitAll(new Task[] { counted, collected }, 20000));
-				Assert.False(counted.Result);
-				Assert.True(collected.Result);
+				bool counted = true, collected = false;
+				System.Threading.Thread count = new System.Threading.Thread(() => counted = Helper.Read(port, 10000, 1, out _));
+				System.Threading.Thread collect = new System.Threading.Thread(() => collected = Helper.Read(port, 10000, out _));
+				count.Start();
+				collect.Start();
+				Assert.True(count.Join(20000) && collect.Join(20000));
+				Assert.False(counted);
+				Assert.True(collected);
 			}
 		}
 
