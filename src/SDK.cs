@@ -178,9 +178,8 @@ namespace PRL0HA216V2
 		public bool ShowAlert(MessageIcon Icon, Direction Direction, string Text,
 			string ButtonText, Delay Delay)
 		{
-			// Message type 0 is the one-button alert and ShowConfirm sends type 1. The direction is
-			// sent as its enum value, LTR 0 and RTL 1.
-			ShowMessage command = new ShowMessage((byte)0,
+			// The direction is sent as its enum value, LTR 0 and RTL 1.
+			ShowMessage command = new ShowMessage((byte)MessageType.Alert,
 				(byte)Icon, (byte)Direction, (byte)(Delay + 4),
 				Text, ButtonText, "");
 			Statement item = new Statement(command);
@@ -208,7 +207,7 @@ namespace PRL0HA216V2
 			// Cleared before queuing, so a button result polled while the confirm is waiting is
 			// kept.
 			MessageResult = Button.None;
-			ShowMessage command = new ShowMessage((byte)1,
+			ShowMessage command = new ShowMessage((byte)MessageType.Confirm,
 				(byte)Icon, (byte)Direction, (byte)(Delay + 4),
 				Text, Button1Text, Button2Text);
 			Statement item = new Statement(command);
