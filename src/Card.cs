@@ -128,7 +128,6 @@ namespace PRL0HA216V2
 			string strData;
 			try
 			{
-				bytData = new byte[Data.Length];
 				bytData = Encoding.UTF8.GetBytes(Data);
 				strData = System.Convert.ToBase64String(bytData);
 			}

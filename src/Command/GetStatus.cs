@@ -38,7 +38,6 @@ namespace PRL0HA216V2.Command
             {
                 port = new System.IO.Ports.SerialPort(Port, BaudRate);
                 port.Open();
-                DateTime startTime = DateTime.Now;
                 Packet.Command commandPacket = new Packet.Command(Defination.Header, Address, Identifier.Command, Instruction.GetStatus, null);
                 byte[] commandPacketByte;
                 commandPacket.ToArray(out commandPacketByte);

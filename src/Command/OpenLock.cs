@@ -27,7 +27,6 @@ namespace PRL0HA216V2.Command
             {
                 port = new System.IO.Ports.SerialPort(Port, BaudRate);
                 port.Open();
-                DateTime startTime = DateTime.Now;
                 List<Byte> parameters = new List<byte>();
                 // The parameter order is lock number first and then delay. The bytes are sent as
                 // given, so the caller supplies the device's own codes, which are not checked

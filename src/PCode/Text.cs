@@ -319,19 +319,16 @@ namespace PRL0HA216V2.PCode
 
             // GetBytes does not return null for a string, and an empty string yields an empty
             // list.
-            var data = new
-            {
-                Data = Encoding.GetBytes( Str )
-            };
+            Byte[] Data = Encoding.GetBytes( Str );
 
             List<Byte> Bytes = new List<byte>();
 
             // Neighbours are taken in encoded byte order, which is the logical string order. No
             // reordering for display happens here.
-            for ( int Index = 0; data.Data != null && Index < data.Data.Length; Index++ )
+            for ( int Index = 0; Data != null && Index < Data.Length; Index++ )
             {
-                Byte? Back = ( Index > 0 ) ? ( Byte? ) data.Data[ Index - 1 ] : null;
-                Byte? Next = ( Index < data.Data.Length - 1 ) ? ( Byte? ) data.Data[ Index + 1 ] : null;
+                Byte? Back = ( Index > 0 ) ? ( Byte? ) Data[ Index - 1 ] : null;
+                Byte? Next = ( Index < Data.Length - 1 ) ? ( Byte? ) Data[ Index + 1 ] : null;
 
                 Boolean First = false;
                 Boolean Last = false;
@@ -339,14 +336,14 @@ namespace PRL0HA216V2.PCode
                 // First is true only when the current letter has a joined-back form and the
                 // previous byte's letter has a joining-forward form. For "بب", the first ب gets
                 // Last true (ID 111) and the second gets First true (ID 113).
-                if ( Back != null && Characters.Where( C => ( C.Base == data.Data[ Index ] && C.First == true ) ).ToList().Count > 0 && Characters.Where( C => ( C.Base == Back && C.Last == true ) ).ToList().Count > 0 )
+                if ( Back != null && Characters.Where( C => ( C.Base == Data[ Index ] && C.First == true ) ).ToList().Count > 0 && Characters.Where( C => ( C.Base == Back && C.Last == true ) ).ToList().Count > 0 )
                 {
                     First = true;
                 }
 
                 // Last mirrors the First rule: the current letter must be able to join forward and
                 // the next letter must be able to join back.
-                if ( Next != null && Characters.Where( C => ( C.Base == data.Data[ Index ] && C.Last == true ) ).ToList().Count > 0 && Characters.Where( C => ( C.Base == Next && C.First == true ) ).ToList().Count > 0 )
+                if ( Next != null && Characters.Where( C => ( C.Base == Data[ Index ] && C.Last == true ) ).ToList().Count > 0 && Characters.Where( C => ( C.Base == Next && C.First == true ) ).ToList().Count > 0 )
                 {
                     Last = true;
                 }
@@ -355,7 +352,7 @@ namespace PRL0HA216V2.PCode
                 // duplicate would make it throw. A combination with no entry gives null and the
                 // byte is skipped.
                 Character Character = Characters.Where( C => ( 
-                    C.Base == data.Data[ Index ] && 
+                    C.Base == Data[ Index ] && 
                     C.First == First && 
                     C.Last == Last 
                 )).SingleOrDefault();
