@@ -60,11 +60,11 @@ namespace PRL0HA216V2.Command
                 Parameters.Add((byte)(Cabinet >> 8));
                 Parameters.Add((byte)(Cabinet));
                 // Direction 0 is passed to the encoder as true; any other value as false.
-                List<byte> Text1 = PCode.Text.ToBytes(Text, Direction == 0);
+                List<byte> Code = PCode.Text.ToBytes(Text, Direction == 0);
                 // The length prefix is a single byte, so encoded text longer than 255 bytes would
                 // wrap the count.
-                Parameters.Add((byte)Text1.Count);
-                Parameters.AddRange(Text1);
+                Parameters.Add((byte)Code.Count);
+                Parameters.AddRange(Code);
                 Packet.Command Command = new Packet.Command(Defination.Header, Address, Identifier.Command, Instruction.ShowSessionBox, Parameters.ToArray());
                 byte[] Buffer = null;
                 Command.ToArray(out Buffer);

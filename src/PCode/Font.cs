@@ -55,10 +55,10 @@ namespace PRL0HA216V2.PCode
             int Left = 0;
             int Right = 0;
 
-            int i = 0;
-            int g = 0;
+            int RightFound = 0;
+            int LeftFound = 0;
 
-            for ( int j = 0; g == 0 && j < Width; j++ )
+            for ( int j = 0; LeftFound == 0 && j < Width; j++ )
             {
                 for ( int k = 0; k < Heigth; k++ )
                 {
@@ -67,13 +67,13 @@ namespace PRL0HA216V2.PCode
                     if ( Color.R == 0 && Color.G == 0 && Color.B == 0 )
                     {
                         Left = j;
-                        g = 1;
+                        LeftFound = 1;
                         break;
                     }
                 }
             }
 
-            for ( int l = Width - 1; i == 0 && l >= 0; l-- )
+            for ( int l = Width - 1; RightFound == 0 && l >= 0; l-- )
             {
                 for ( int m = 0; m < Heigth; m++ )
                 {
@@ -82,7 +82,7 @@ namespace PRL0HA216V2.PCode
                     if ( Color.R == 0 && Color.G == 0 && Color.B == 0 )
                     {
                         Right = l;
-                        i = 1;
+                        RightFound = 1;
                         break;
                     }
                 }

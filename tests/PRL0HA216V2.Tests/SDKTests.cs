@@ -9,7 +9,7 @@ namespace PRL0HA216V2.Tests
 	using Xunit;
 
 	/// <summary>
-	/// Each job run through SDK against the terminal stand-in.
+	/// SDK's calls and events, run against the terminal stand-in.
 	/// </summary>
 	public class SDKTests : IDisposable
 	{
