@@ -135,6 +135,7 @@ namespace PRL0HA216V2
 		{
 			if (Timer1 != null)
 			{
+				// Each timer's own thread clears it when it finishes, which can happen after the check.
 				Timer1?.Stop();
 				Timer2?.Stop();
 				Enabled = false;
